@@ -49,7 +49,7 @@ namespace 边缘网关lite版配置工具
         // 当前语言文件后缀，如 "_CN"
         private string currentLanguageSuffix = "";
         //读写参数的XML
-        private string finalParasFileName = "PN";
+        private string finalParasFileName = "";
 
         public MainWindow()
         {
@@ -301,8 +301,7 @@ namespace 边缘网关lite版配置工具
         {
             LoadParas();
             protocolName = "PN";
-            registerGroup.TabList = LoadXML.loadXML(protocolName);
-            tbRegisterGroup.DataContext = registerGroup;
+            loadxmlParas();
 
             vmMain.devList.Add(new Relay());
             vmMain.devList.Add(new TcpDevice());
@@ -637,6 +636,7 @@ namespace 边缘网关lite版配置工具
             if (vmMain.selectedDev.IsOpen)
             {
                 vmMain.selectedDev.MessageEvent -= ReceieveEvent;
+                vmMain.selectedDev.StatueChange -= StatueChangeEvent;
                 vmMain.selectedDev.close();
             }
             else
@@ -659,8 +659,6 @@ namespace 边缘网关lite版配置工具
                 {
                     //成功，保存配置
                     vmMain.selectedDev.MessageEvent += ReceieveEvent;
-                    // StatueChange is added on every successful open and never removed on close,
-                    // so reopening adds the handler again.
                     vmMain.selectedDev.StatueChange += StatueChangeEvent;
                     Config.AddUpdateAppSettings("TCPIP", vmMain.connectIP.ToString());
                 }
@@ -916,7 +914,7 @@ namespace 边缘网关lite版配置工具
                     foreach (var item in registerGroup.TabList)
                     {
                         // Each group tab is selected in turn while its registers are matched.
-                        tbc.SelectedItem = item;
+                        tbRegisterGroup.SelectedItem = item;
                         foreach (var reg in item.registerList)
                         {
                             if (reg.isReadonly) continue;
@@ -1226,9 +1224,8 @@ namespace 边缘网关lite版配置工具
                 targetFile = protocolName;
             else
                 targetFile = "PN";
-            // finalParasFileName starts as "PN", which matches what Window_Loaded loads, so
-            // picking plain PN again does not reload and dynamicRegs stays null until another file
-            // is loaded.
+            // finalParasFileName starts empty, so the first call from Window_Loaded loads the file
+            // and collects dynamicRegs.
             if (tbRegisterGroup == null || finalParasFileName == targetFile)
                 return;//防止UI还没有初始化导致API报错
 
