@@ -37,7 +37,28 @@ namespace 边缘网关lite版配置工具
         private Task<int> pendingRead;
         private readonly byte[] readBuffer = new byte[256];
 
-        public abstract void init(string source);
+        /// <summary>
+        /// 打开设备，失败时IsOpen保持false
+        /// </summary>
+        public void init(string source)
+        {
+            try
+            {
+                stream = open(source);
+                pendingRead = null;
+                devSource = source;
+                IsOpen = true;
+            }
+            catch (Exception)
+            {
+                close();
+            }
+        }
+
+        /// <summary>
+        /// 建立连接，返回收发用的数据流，失败时抛出异常
+        /// </summary>
+        protected abstract Stream open(string source);
 
         public virtual void close()
         {
@@ -45,14 +66,6 @@ namespace 边缘网关lite版配置工具
             stream = null;
             pendingRead = null;
             IsOpen = false;
-        }
-
-        protected void opened(Stream deviceStream, string source)
-        {
-            stream = deviceStream;
-            pendingRead = null;
-            devSource = source;
-            IsOpen = true;
         }
 
         /// <summary>

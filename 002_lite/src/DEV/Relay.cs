@@ -1,5 +1,5 @@
-using System;
 using System.Collections.Generic;
+using System.IO;
 using System.IO.Ports;
 using System.Text.RegularExpressions;
 
@@ -15,18 +15,11 @@ namespace 边缘网关lite版配置工具
         /// <summary>
         /// source为串口列表中的一项，如"USB-SERIAL CH340 (COM3)"，打开其中的COMn
         /// </summary>
-        public override void init(string source)
+        protected override Stream open(string source)
         {
-            try
-            {
-                port = new SerialPort(Regex.Match(source, @"COM\d+").Value, 9600, Parity.None, 8, StopBits.One);
-                port.Open();
-                opened(port.BaseStream, source);
-            }
-            catch (Exception)
-            {
-                close();
-            }
+            port = new SerialPort(Regex.Match(source, @"COM\d+").Value, 9600, Parity.None, 8, StopBits.One);
+            port.Open();
+            return port.BaseStream;
         }
 
         public override void close()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
 
 namespace 边缘网关lite版配置工具
@@ -11,19 +12,12 @@ namespace 边缘网关lite版配置工具
     {
         private TcpClient client;
 
-        public override void init(string source)
+        protected override Stream open(string source)
         {
-            try
-            {
-                client = new TcpClient();
-                if (!client.ConnectAsync(source, 502).Wait(3000))
-                    throw new TimeoutException();
-                opened(client.GetStream(), source);
-            }
-            catch (Exception)
-            {
-                close();
-            }
+            client = new TcpClient();
+            if (!client.ConnectAsync(source, 502).Wait(3000))
+                throw new TimeoutException();
+            return client.GetStream();
         }
 
         public override void close()
