@@ -45,7 +45,6 @@ namespace 边缘网关lite版配置工具
             try
             {
                 stream = open(source);
-                pendingRead = null;
                 devSource = source;
                 IsOpen = true;
             }
