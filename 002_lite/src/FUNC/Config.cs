@@ -39,7 +39,6 @@ namespace 边缘网关lite版配置工具.FUNC
                 settings[key].Value = value ?? "";
             }
             configFile.Save(ConfigurationSaveMode.Modified);
-            ConfigurationManager.RefreshSection(configFile.AppSettings.SectionInformation.Name);
         }
 
         /// <summary>
