@@ -611,6 +611,8 @@ namespace 边缘网关lite版配置工具
                     //检查是否占用争取关闭使用tcp的设备
                     if (vmMain.devList[1].IsOpen)
                     {
+                        vmMain.devList[1].MessageEvent -= ReceieveEvent;
+                        vmMain.devList[1].StatueChange -= StatueChangeEvent;
                         vmMain.devList[1].close();
                     }
 
@@ -650,6 +652,7 @@ namespace 边缘网关lite版配置工具
                 //检查是否占用争取关闭使用串口的设备
                 if (vmMain.devList[0].IsOpen)
                 {
+                    vmMain.devList[0].MessageEvent -= ReceieveEvent;
                     vmMain.devList[0].close();
                 }
 
