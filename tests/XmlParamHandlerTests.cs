@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Xunit;
 using 边缘网关lite版配置工具.FUNC;
@@ -20,15 +21,25 @@ namespace LiteTests
         [Fact]
         public void ExportThenImportGivesBackIdsAndValues()
         {
-            var export = new XmlParamHandler();
-            export.AddParameter("P0-00", 2);
-            export.AddParameter("P0-03", 50.25);
+            // 小数点为逗号的区域性下也要原样读回
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var export = new XmlParamHandler();
+                export.AddParameter("P0-00", 2);
+                export.AddParameter("P0-03", 50.25);
 
-            Assert.True(export.ExportToXml(path));
-            var import = new XmlParamHandler();
-            Assert.True(import.ImportFromXml(path));
+                Assert.True(export.ExportToXml(path));
+                var import = new XmlParamHandler();
+                Assert.True(import.ImportFromXml(path));
 
-            Assert.Equal(export.Parameters, import.Parameters);
+                Assert.Equal(export.Parameters, import.Parameters);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -158,7 +159,7 @@ namespace 边缘网关lite版配置工具.FUNC
                             if(string.Equals(singleRegister.type , "DECIMAL", StringComparison.OrdinalIgnoreCase))
                             {
                                 var coef = registerElement.GetAttribute("coef");
-                                if (double.TryParse(coef, out double value))
+                                if (double.TryParse(coef, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double value))
                                 {
                                     singleRegister.coef = value;
                                 }

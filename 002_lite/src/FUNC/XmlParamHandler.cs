@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -142,7 +143,7 @@ namespace 边缘网关lite版配置工具.FUNC
                     }
 
                     // 尝试将值转换为数字
-                    if (double.TryParse(valueStr, out double value))
+                    if (double.TryParse(valueStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double value))
                     {
                         // If an ID repeats, the last value in the file wins.
                         Parameters[id] = value;
