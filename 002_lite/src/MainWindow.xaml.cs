@@ -1086,11 +1086,11 @@ namespace 边缘网关lite版配置工具
                     // 尝试解析为double，保存小数后将数值除以系数并取整写入
                     if (double.TryParse(reg.setValue?.ToString(), out double pValueDouble))
                     {
-                        // The typed physical value is divided by coef and cut toward zero; with
-                        // coef 0.01, 12.345 becomes 1234.5 and then 1234. The result keeps only 16
-                        // bits.
+                        // The typed physical value is divided by coef and rounded to the nearest
+                        // count, so 12.34 with coef 0.01 gives 1234 even where the division lands
+                        // just under it. The result keeps only 16 bits.
                         pValueDouble = pValueDouble / reg.coef;
-                        int pValue = (int)pValueDouble;
+                        int pValue = (int)Math.Round(pValueDouble);
                         if (device is TcpDevice)
                         {
                             cmd[5] = (byte)pValue;
