@@ -212,9 +212,8 @@ namespace 边缘网关lite版配置工具
         }
 
         /// <summary>
-        /// Copies every public static field of InnerStrings from a same-named resource. The whole
-        /// loop sits in one try, so the first missing key stops it, and fields after that keep
-        /// their old text.
+        /// Copies every public static field of InnerStrings from a same-named resource. A missing
+        /// key is skipped, and only that field keeps its old text.
         /// </summary>
         void findAllResource()
         {
@@ -224,7 +223,7 @@ namespace 边缘网关lite版配置工具
                 Type type = typeof(InnerStrings);
                 foreach (var item in type.GetFields())
                 {
-                    string Res = (string)this.FindResource(item.Name);
+                    string Res = (string)this.TryFindResource(item.Name);
                     if (Res != null)
                     {
                         item.SetValue(null, Res);
@@ -342,7 +341,7 @@ namespace 边缘网关lite版配置工具
             {
                 foreach (var keyValuePair in pairs)
                 {
-                    VMPara para = new VMPara() { paraName = keyValuePair.Key, paraCMD = keyValuePair.Value };
+                    VMPara para = new VMPara() { paraName = keyValuePair.Key, paraCMD = keyValuePair.Value, para = Config.ReadSetting(keyValuePair.Value + "Para") };
                     listCMD.Add(para);
                 }
             }
