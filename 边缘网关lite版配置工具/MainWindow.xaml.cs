@@ -103,14 +103,14 @@ namespace 边缘网关lite版配置工具
         {
             this.Dispatcher.Invoke(() =>
             {
-                Info Info = new Info();
-                Info.lb_Message.Content = message;
+                Info info = new Info();
+                info.lb_Message.Content = message;
                 if (red)
-                    Info.lb_Message.Foreground = new SolidColorBrush(Colors.Red);
+                    info.lb_Message.Foreground = new SolidColorBrush(Colors.Red);
                 else
-                    Info.lb_Message.Foreground = new SolidColorBrush(Colors.White);
-                Info.WindowStartupLocation = WindowStartupLocation.Manual;
-                Info.Owner = this;
+                    info.lb_Message.Foreground = new SolidColorBrush(Colors.White);
+                info.WindowStartupLocation = WindowStartupLocation.Manual;
+                info.Owner = this;
                 double left = this.Left;
                 double top = this.Top;
 
@@ -122,10 +122,10 @@ namespace 边缘网关lite版配置工具
                     top = 0;
                 }
 
-                Info.Show();
+                info.Show();
 
-                Info.Left = left + this.ActualWidth / 2 - Info.ActualWidth / 2;
-                Info.Top = top + this.ActualHeight - 100;
+                info.Left = left + this.ActualWidth / 2 - info.ActualWidth / 2;
+                info.Top = top + this.ActualHeight - 100;
             });
 
 
@@ -832,7 +832,7 @@ namespace 边缘网关lite版配置工具
 
         private void btn_ExportPara_Click(object sender, RoutedEventArgs e)
         {
-            XmlParamHandler XmlParamHandler = new XmlParamHandler();
+            XmlParamHandler xmlParamHandler = new XmlParamHandler();
             foreach (var item in registerGroup.TabList)
             {
                 foreach (var reg in item.registerList)
@@ -842,33 +842,33 @@ namespace 边缘网关lite版配置工具
                         continue;
                     }
                     else if (reg.type == "HEX")
-                        XmlParamHandler.AddParameter(reg.code, reg.bitItemSelected);
+                        xmlParamHandler.AddParameter(reg.code, reg.bitItemSelected);
                     else if (reg.type == "BIT")
                     {
                         // A BIT value that will not parse as hex is exported as 0 because TryParse
                         // leaves it at zero.
                         int.TryParse(reg.setValue?.ToString(), System.Globalization.NumberStyles.HexNumber, null, out int iSetBIT);
-                        XmlParamHandler.AddParameter(reg.code, iSetBIT);
+                        xmlParamHandler.AddParameter(reg.code, iSetBIT);
                     }
                     else if (reg.type == "ENUM")
                     {
-                        XmlParamHandler.AddParameter(reg.code, reg.selectedItem?.comboboxValue ?? 0);
+                        xmlParamHandler.AddParameter(reg.code, reg.selectedItem?.comboboxValue ?? 0);
                     }
                     else
                     {
                         // 尝试解析为double
                         if (double.TryParse(reg.setValue?.ToString(), out double setDouble))
                         {
-                            XmlParamHandler.AddParameter(reg.code, setDouble);
+                            xmlParamHandler.AddParameter(reg.code, setDouble);
                         }
                         else if (int.TryParse(reg.setValue?.ToString(), out int setInt))
                         {
-                            XmlParamHandler.AddParameter(reg.code, setInt);
+                            xmlParamHandler.AddParameter(reg.code, setInt);
                         }
                     }
                 }
             }
-            if (XmlParamHandler.Parameters.Count == 0)
+            if (xmlParamHandler.Parameters.Count == 0)
             {
                 ShowInfo(InnerStrings.InnerStringNoParametersForExport, true);
                 return;
@@ -879,7 +879,7 @@ namespace 边缘网关lite版配置工具
             {
                 try
                 {
-                    if (XmlParamHandler.ExportToXml(saveFileDialog.FileName))
+                    if (xmlParamHandler.ExportToXml(saveFileDialog.FileName))
                     {
                         ShowInfo(InnerStrings.InnerStringExportSuccess, false);
                     }
@@ -901,16 +901,16 @@ namespace 边缘网关lite版配置工具
             openFileDialog.Filter = "XML file|*.xml";
             if (openFileDialog.ShowDialog() == true)
             {
-                XmlParamHandler XmlParamHandler = new XmlParamHandler();
+                XmlParamHandler xmlParamHandler = new XmlParamHandler();
                 try
                 {
-                    if (!XmlParamHandler.ImportFromXml(openFileDialog.FileName)) return;
+                    if (!xmlParamHandler.ImportFromXml(openFileDialog.FileName)) return;
                 }
                 catch (Exception err)
                 {
                     ShowInfo(err.Message, true);
                 }
-                if (XmlParamHandler.Parameters.Count > 0)
+                if (xmlParamHandler.Parameters.Count > 0)
                 {
                     //把能够匹配的进行匹配一下
                     foreach (var item in registerGroup.TabList)
@@ -922,7 +922,7 @@ namespace 边缘网关lite版配置工具
                             if (reg.isReadonly) continue;
                             // Parameters holds KeyValuePair items, so when no match is found the
                             // default has a null Key; that is how the check below spots a miss.
-                            var val = XmlParamHandler.Parameters.FirstOrDefault(a => a.Key == reg.code);
+                            var val = xmlParamHandler.Parameters.FirstOrDefault(a => a.Key == reg.code);
                             //找到
                             if (val.Key != null)
                             {
