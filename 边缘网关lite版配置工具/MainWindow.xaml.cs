@@ -279,18 +279,18 @@ namespace 边缘网关lite版配置工具
         private void LoadParas()
         {
             Config.loatConfig<LangFile>(languagefile, "LangFile");
-            foreach (VMPara veriable in listCMD)
+            foreach (VMPara vmPara in listCMD)
             {
-                veriable.para = Config.ReadSetting(veriable.paraCMD + "Para");
+                vmPara.para = Config.ReadSetting(vmPara.paraCMD + "Para");
             }
         }
 
         private void SaveParas()
         {
             Config.saveConfig<LangFile>(languagefile, "LangFile");
-            foreach (VMPara veriable in listCMD)
+            foreach (VMPara vmPara in listCMD)
             {
-                Config.AddUpdateAppSettings(veriable.paraCMD + "Para", veriable.para);
+                Config.AddUpdateAppSettings(vmPara.paraCMD + "Para", vmPara.para);
             }
 
             Config.AddUpdateAppSettings("Protocol", vmMain.protocolIndex.ToString());
@@ -364,18 +364,18 @@ namespace 边缘网关lite版配置工具
                     // again after a protocol or language switch until the link is closed and
                     // reopened. A missing code leaves the variable null, getCMD then throws, and
                     // the empty catch swallows it.
-                    Register reg = registerGroup.TabList?.FirstOrDefault(a => a.registerList.Any(b => b.code == "U1-00"))?.registerList.FirstOrDefault(c => c.code == "U1-00");
-                    Register reg1 = registerGroup.TabList?.FirstOrDefault(a => a.registerList.Any(b => b.code == "U1-01"))?.registerList.FirstOrDefault(c => c.code == "U1-01");
-                    Register reg2 = registerGroup.TabList?.FirstOrDefault(a => a.registerList.Any(b => b.code == "U1-02"))?.registerList.FirstOrDefault(c => c.code == "U1-02");
-                    Register reg3 = registerGroup.TabList?.FirstOrDefault(a => a.registerList.Any(b => b.code == "P0-09"))?.registerList.FirstOrDefault(c => c.code == "P0-09");
+                    Register versionReg = registerGroup.TabList?.FirstOrDefault(a => a.registerList.Any(b => b.code == "U1-00"))?.registerList.FirstOrDefault(c => c.code == "U1-00");
+                    Register prefixReg = registerGroup.TabList?.FirstOrDefault(a => a.registerList.Any(b => b.code == "U1-01"))?.registerList.FirstOrDefault(c => c.code == "U1-01");
+                    Register powerReg = registerGroup.TabList?.FirstOrDefault(a => a.registerList.Any(b => b.code == "U1-02"))?.registerList.FirstOrDefault(c => c.code == "U1-02");
+                    Register exponentReg = registerGroup.TabList?.FirstOrDefault(a => a.registerList.Any(b => b.code == "P0-09"))?.registerList.FirstOrDefault(c => c.code == "P0-09");
                     while (true)
                     {
                         try
                         {
                             if (vmMain.selectedDev?.IsOpen == true)
                             {
-                                byte[] cmd = getCMD(vmMain.selectedDev, reg);
-                                byte[] cmd1 = getCMD(vmMain.selectedDev, reg1);
+                                byte[] cmd = getCMD(vmMain.selectedDev, versionReg);
+                                byte[] prefixCmd = getCMD(vmMain.selectedDev, prefixReg);
                                 // This continue restarts the inner loop with no delay, so a
                                 // register whose address will not parse makes the loop spin
                                 // without waiting.
@@ -391,20 +391,20 @@ namespace 边缘网关lite版配置工具
                                     if (await vmMain.selectedDev.Write(cmd, 500))
                                     {
                                         VFDNAnswer answer = vmMain.selectedDev.DeviceAnswer;
-                                        if (await vmMain.selectedDev.Write(cmd1, 500))
+                                        if (await vmMain.selectedDev.Write(prefixCmd, 500))
                                         {
-                                            VFDNAnswer answer1 = vmMain.selectedDev.DeviceAnswer;
-                                            if (answer != null && answer1 != null)
+                                            VFDNAnswer prefixAnswer = vmMain.selectedDev.DeviceAnswer;
+                                            if (answer != null && prefixAnswer != null)
                                             {
                                                 int data = answer?.data ?? 0;
                                                 // Version text is built from both answers; for
                                                 // example 5 and 3 give "L03A005", and when the
                                                 // second value is 0 only "A005" is shown.
                                                 string str = $"A{data.ToString().PadLeft(3, '0')}";
-                                                int data1 = answer1?.data ?? 0;
-                                                if (data1 != 0)
+                                                int prefix = prefixAnswer?.data ?? 0;
+                                                if (prefix != 0)
                                                 {
-                                                    str = $"L{data1.ToString().PadLeft(2, '0')}" + str;
+                                                    str = $"L{prefix.ToString().PadLeft(2, '0')}" + str;
                                                 }
                                                 vmMain.version = str;
                                                 vmMain.statue = InnerStrings.InnerStringStateNormal;
@@ -434,7 +434,7 @@ namespace 边缘网关lite版配置工具
                         {
                             if (vmMain.selectedDev?.IsOpen == true)
                             {
-                                byte[] cmd = getCMD(vmMain.selectedDev, reg2);
+                                byte[] cmd = getCMD(vmMain.selectedDev, powerReg);
                                 if (cmd == null)
                                     continue;
 
@@ -474,7 +474,7 @@ namespace 边缘网关lite版配置工具
                         {
                             if (vmMain.selectedDev?.IsOpen == true)
                             {
-                                byte[] cmd = getCMD(vmMain.selectedDev, reg3);
+                                byte[] cmd = getCMD(vmMain.selectedDev, exponentReg);
                                 if (cmd == null)
                                     continue;
 
@@ -931,25 +931,25 @@ namespace 边缘网关lite版配置工具
                                 {
                                     reg.bitItemSelected = value;
                                 }
-                                else if (reg.type == "BIT" && int.TryParse(val.Value.ToString(), out int value2))
+                                else if (reg.type == "BIT" && int.TryParse(val.Value.ToString(), out int bitValue))
                                 {
-                                    reg.setValue = value2.ToString("X4");
+                                    reg.setValue = bitValue.ToString("X4");
                                 }
                                 else if (reg.type == "ENUM" && int.TryParse(val.Value.ToString(), out int cmbIndex))
                                 {
-                                    var item1 = reg.comboboxItems.FirstOrDefault(a => a.comboboxValue == cmbIndex);
-                                    if (item1 != null) reg.selectedItem = item1;
+                                    var comboboxItem = reg.comboboxItems.FirstOrDefault(a => a.comboboxValue == cmbIndex);
+                                    if (comboboxItem != null) reg.selectedItem = comboboxItem;
                                 }
                                 else
                                 {
-                                    if (int.TryParse(val.Value.ToString(), out int value3))
+                                    if (int.TryParse(val.Value.ToString(), out int intValue))
                                     {
-                                        reg.setValue = value3;
+                                        reg.setValue = intValue;
                                     }
-                                    else if (double.TryParse(val.Value.ToString(), out double value4))
+                                    else if (double.TryParse(val.Value.ToString(), out double doubleValue))
                                     {
                                         // 保存带小数的数值
-                                        reg.setValue = value4;
+                                        reg.setValue = doubleValue;
                                     }
                                 }
 

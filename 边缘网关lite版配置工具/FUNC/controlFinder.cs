@@ -34,16 +34,16 @@ namespace 边缘网关lite版配置工具.FUNC
         /// </summary>
         public static List<T> findChileList<T>(DependencyObject obj, string name) where T : FrameworkElement
         {
-            DependencyObject obj1 = null;
+            DependencyObject child = null;
             List<T> list = new List<T>();
             for (var i = 0; i <= VisualTreeHelper.GetChildrenCount(obj) - 1; i++)
             {
-                obj1 = VisualTreeHelper.GetChild(obj, i);
-                if ((obj1 is T) && (((T)obj1).Name == name || string.IsNullOrEmpty(name)))
+                child = VisualTreeHelper.GetChild(obj, i);
+                if ((child is T) && (((T)child).Name == name || string.IsNullOrEmpty(name)))
                 {
-                    list.Add((T)obj1);
+                    list.Add((T)child);
                 }
-                list.AddRange(findChileList<T>(obj1, name));
+                list.AddRange(findChileList<T>(child, name));
             }
             return list;
         }
