@@ -25,7 +25,7 @@ namespace LiteTests
             Config.saveConfig<LangFile>(new LangFile() { name = "EN", path = "Langs/EN.xaml" }, "LangFile");
 
             var loaded = new LangFile();
-            Config.loatConfig<LangFile>(loaded, "LangFile");
+            Config.loadConfig<LangFile>(loaded, "LangFile");
 
             Assert.Equal("EN", loaded.name);
             Assert.Equal("Langs/EN.xaml", loaded.path);
@@ -37,7 +37,7 @@ namespace LiteTests
             Assert.Equal("", Config.ReadSetting("NoSuchSetting"));
 
             var lang = new LangFile() { name = "CN" };
-            Config.loatConfig<LangFile>(lang, "NoSuchLangFile");
+            Config.loadConfig<LangFile>(lang, "NoSuchLangFile");
             Assert.Equal("CN", lang.name);
         }
     }

@@ -4,7 +4,7 @@ using 边缘网关lite版配置工具.FUNC;
 namespace LiteTests
 {
     /// <summary>
-    /// 每次收发所依赖的帧处理，以及fileExit查找参数文件的方式
+    /// 每次收发所依赖的帧处理，以及fileExists查找参数文件的方式
     /// </summary>
     public class FuncTests
     {
@@ -28,7 +28,7 @@ namespace LiteTests
         [Fact]
         public void EmbeddedRegisterFileIsFoundAndMissingLanguageFileIsNot()
         {
-            // fileExit的资源名："边缘网关lite版配置工具.REGISTER." + 文件名 + ".xml"
+            // fileExists的资源名："边缘网关lite版配置工具.REGISTER." + 文件名 + ".xml"
             Assert.True(Func.IsEmbeddedResourceExists("边缘网关lite版配置工具.REGISTER.PN.xml", null));
             Assert.False(Func.IsEmbeddedResourceExists("边缘网关lite版配置工具.REGISTER.PN_EN.xml", null));
         }

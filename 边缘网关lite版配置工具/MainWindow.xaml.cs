@@ -164,14 +164,14 @@ namespace 边缘网关lite版配置工具
         private void LoadLanguagePlug()
         {
 
-            string rootpaht = AppDomain.CurrentDomain.BaseDirectory + "\\Langs\\";
+            string rootPath = AppDomain.CurrentDomain.BaseDirectory + "\\Langs\\";
 
-            if (!System.IO.Directory.Exists(@rootpaht))
+            if (!System.IO.Directory.Exists(rootPath))
             {
                 return;
             }
 
-            DirectoryInfo mydir = new DirectoryInfo(@rootpaht);
+            DirectoryInfo mydir = new DirectoryInfo(rootPath);
             FileInfo[] files = mydir.GetFiles();
             if (files.Length == 0)
             {
@@ -278,7 +278,7 @@ namespace 边缘网关lite版配置工具
 
         private void LoadParas()
         {
-            Config.loatConfig<LangFile>(languagefile, "LangFile");
+            Config.loadConfig<LangFile>(languagefile, "LangFile");
             foreach (VMPara vmPara in listCMD)
             {
                 vmPara.para = Config.ReadSetting(vmPara.paraCMD + "Para");
@@ -524,7 +524,7 @@ namespace 边缘网关lite版配置工具
 
         }
 
-        private void ReceieveEvent(DeviceBase self, byte[] data)
+        private void ReceiveEvent(DeviceBase self, byte[] data)
         {
             sendlog_Message("收到设备'" + self.devSource + "'消息:" + BitConverter.ToString(data).Replace("-", " "));
         }
@@ -569,7 +569,7 @@ namespace 边缘网关lite版配置工具
 
         private void setButtonEnable(bool enable)
         {
-            List<Button> buttonlist = controlFinder.findChileList<Button>(tbc, "");
+            List<Button> buttonlist = controlFinder.findChildList<Button>(tbc, "");
             foreach (Button button in buttonlist)
             {
                 button.IsEnabled = enable;
@@ -599,7 +599,7 @@ namespace 边缘网关lite版配置工具
             vmMain.selectedDev = vmMain.devList[0];
             if (vmMain.selectedDev.IsOpen)
             {
-                vmMain.selectedDev.MessageEvent -= ReceieveEvent;
+                vmMain.selectedDev.MessageEvent -= ReceiveEvent;
                 vmMain.selectedDev.close();
             }
             else
@@ -610,7 +610,7 @@ namespace 边缘网关lite版配置工具
                     //检查是否占用争取关闭使用tcp的设备
                     if (vmMain.devList[1].IsOpen)
                     {
-                        vmMain.devList[1].MessageEvent -= ReceieveEvent;
+                        vmMain.devList[1].MessageEvent -= ReceiveEvent;
                         vmMain.devList[1].StatueChange -= StatueChangeEvent;
                         vmMain.devList[1].close();
                     }
@@ -620,7 +620,7 @@ namespace 边缘网关lite版配置工具
                     if (vmMain.selectedDev.IsOpen)
                     {
                         //成功，保存配置
-                        vmMain.selectedDev.MessageEvent += ReceieveEvent;
+                        vmMain.selectedDev.MessageEvent += ReceiveEvent;
                         Config.AddUpdateAppSettings("COMSet", vmMain.selectedDev.devSource);
                     }
                     else ShowInfo(InnerStrings.InnerStringConnectFailed, true);
@@ -636,7 +636,7 @@ namespace 边缘网关lite版配置工具
             vmMain.selectedDev = vmMain.devList[1];
             if (vmMain.selectedDev.IsOpen)
             {
-                vmMain.selectedDev.MessageEvent -= ReceieveEvent;
+                vmMain.selectedDev.MessageEvent -= ReceiveEvent;
                 vmMain.selectedDev.StatueChange -= StatueChangeEvent;
                 vmMain.selectedDev.close();
             }
@@ -651,7 +651,7 @@ namespace 边缘网关lite版配置工具
                 //检查是否占用争取关闭使用串口的设备
                 if (vmMain.devList[0].IsOpen)
                 {
-                    vmMain.devList[0].MessageEvent -= ReceieveEvent;
+                    vmMain.devList[0].MessageEvent -= ReceiveEvent;
                     vmMain.devList[0].close();
                 }
 
@@ -660,7 +660,7 @@ namespace 边缘网关lite版配置工具
                 if (vmMain.selectedDev.IsOpen)
                 {
                     //成功，保存配置
-                    vmMain.selectedDev.MessageEvent += ReceieveEvent;
+                    vmMain.selectedDev.MessageEvent += ReceiveEvent;
                     vmMain.selectedDev.StatueChange += StatueChangeEvent;
                     Config.AddUpdateAppSettings("TCPIP", vmMain.connectIP.ToString());
                 }
@@ -1220,9 +1220,9 @@ namespace 边缘网关lite版配置工具
         {
             string targetFile;
 
-            if (fileExit(protocolName + currentLanguageSuffix))
+            if (fileExists(protocolName + currentLanguageSuffix))
                 targetFile = protocolName + currentLanguageSuffix;
-            else if (fileExit(protocolName))
+            else if (fileExists(protocolName))
                 targetFile = protocolName;
             else
                 targetFile = "PN";
@@ -1246,7 +1246,7 @@ namespace 边缘网关lite版配置工具
             // SelectedItem non-null for the read and write handlers.
             tbRegisterGroup.SelectedIndex = 0;
         }
-        private bool fileExit(string filePath)
+        private bool fileExists(string filePath)
         {
             try
             {

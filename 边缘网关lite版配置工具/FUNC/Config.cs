@@ -55,7 +55,7 @@ namespace 边缘网关lite版配置工具.FUNC
         /// <summary>
         /// 从"name.属性名"读取对象的公共字符串属性，只填写存在的配置
         /// </summary>
-        public static void loatConfig<T>(T obj, string name)
+        public static void loadConfig<T>(T obj, string name)
         {
             var settings = open().AppSettings.Settings;
             foreach (var property in typeof(T).GetProperties().Where(a => a.PropertyType == typeof(string) && a.CanWrite))

@@ -32,7 +32,7 @@ namespace 边缘网关lite版配置工具.FUNC
         /// Searches depth-first, parent before children. A null or empty name matches every T, and
         /// matched elements are still searched for nested matches.
         /// </summary>
-        public static List<T> findChileList<T>(DependencyObject obj, string name) where T : FrameworkElement
+        public static List<T> findChildList<T>(DependencyObject obj, string name) where T : FrameworkElement
         {
             DependencyObject child = null;
             List<T> list = new List<T>();
@@ -43,7 +43,7 @@ namespace 边缘网关lite版配置工具.FUNC
                 {
                     list.Add((T)child);
                 }
-                list.AddRange(findChileList<T>(child, name));
+                list.AddRange(findChildList<T>(child, name));
             }
             return list;
         }
