@@ -396,12 +396,12 @@ namespace 边缘网关lite版配置工具
                                             VFDNAnswer prefixAnswer = vmMain.selectedDev.DeviceAnswer;
                                             if (answer != null && prefixAnswer != null)
                                             {
-                                                int data = answer?.data ?? 0;
+                                                int data = answer.data;
                                                 // Version text is built from both answers; for
                                                 // example 5 and 3 give "L03A005", and when the
                                                 // second value is 0 only "A005" is shown.
                                                 string str = $"A{data.ToString().PadLeft(3, '0')}";
-                                                int prefix = prefixAnswer?.data ?? 0;
+                                                int prefix = prefixAnswer.data;
                                                 if (prefix != 0)
                                                 {
                                                     str = $"L{prefix.ToString().PadLeft(2, '0')}" + str;
@@ -426,7 +426,7 @@ namespace 边缘网关lite版配置工具
                             }
                             else break;
                         }
-                        catch (Exception err)
+                        catch (Exception)
                         {
                         }
 
@@ -446,7 +446,7 @@ namespace 边缘网关lite版配置工具
                                         VFDNAnswer answer = vmMain.selectedDev.DeviceAnswer;
                                         if (answer != null)
                                         {
-                                            double data = answer?.data ?? 0;
+                                            double data = answer.data;
                                             // The power register counts tenths of a kW, so a raw
                                             // 75 shows as "7.5kW".
                                             vmMain.power = (data / 10).ToString() + "kW";
@@ -466,7 +466,7 @@ namespace 边缘网关lite版配置工具
                             }
                             else break;
                         }
-                        catch (Exception err)
+                        catch (Exception)
                         {
                         }
 
@@ -490,7 +490,7 @@ namespace 边缘网关lite版配置工具
                                             // dynamic-resolution registers; a value of 2 makes
                                             // coef 0.01, so a raw 1234 reads as 12.34. The shared
                                             // coef changes here without taking the UI thread.
-                                            int exponent = answer?.data ?? -1;
+                                            int exponent = answer.data;
                                             Register[] regs = dynamicRegs ?? new Register[0];
                                             foreach (var item in regs)
                                             {
@@ -512,7 +512,7 @@ namespace 边缘网关lite版配置工具
                             }
                             else break;
                         }
-                        catch (Exception err)
+                        catch (Exception)
                         {
                         }
 
@@ -552,7 +552,7 @@ namespace 边缘网关lite版配置工具
             ComboBox comboBox = (ComboBox)sender;
             // The last list entry "刷新" is a command, not a port: picking it clears the selection
             // and enumerates the ports again.
-            if (comboBox.SelectedIndex >= 0 && comboBox.Text.ToString() == "刷新")
+            if (comboBox.SelectedIndex >= 0 && comboBox.Text == "刷新")
             {
                 comboBox.SelectedIndex = -1;
                 getComList();
@@ -662,7 +662,7 @@ namespace 边缘网关lite版配置工具
                     //成功，保存配置
                     vmMain.selectedDev.MessageEvent += ReceiveEvent;
                     vmMain.selectedDev.StatueChange += StatueChangeEvent;
-                    Config.AddUpdateAppSettings("TCPIP", vmMain.connectIP.ToString());
+                    Config.AddUpdateAppSettings("TCPIP", vmMain.connectIP);
                 }
                 else ShowInfo(InnerStrings.InnerStringConnectFailed, true);
             }
@@ -709,8 +709,7 @@ namespace 边缘网关lite版配置工具
             bool fault = false;
             foreach (var reg in registers)
             {
-                byte[] cmd = null;
-                cmd = getCMD(vmMain.selectedDev, reg);
+                byte[] cmd = getCMD(vmMain.selectedDev, reg);
                 if (cmd == null)
                 {
                     reg.currentValue = InnerStrings.InnerStringXMLFault;
@@ -736,7 +735,7 @@ namespace 边缘网关lite版配置工具
                             reg.bitItemSelected = answer.data;
                             // HEX values go into bitItemSelected and show in at least two hex
                             // digits with a trailing "H", for example 10 shows as "0AH".
-                            reg.currentValue = (reg.bitItemSelected).ToString("X2") + "H";
+                            reg.currentValue = reg.bitItemSelected.ToString("X2") + "H";
                         }
                         else if (reg.type == "BIT")
                         {
@@ -799,8 +798,7 @@ namespace 边缘网关lite版配置工具
                 }
                 // Read-only registers are skipped without a message, even when they are checked.
                 if (reg.isReadonly) continue;
-                byte[] cmd = null;
-                cmd = getCMD(vmMain.selectedDev, reg, true, vmMain.savePara);
+                byte[] cmd = getCMD(vmMain.selectedDev, reg, true, vmMain.savePara);
                 if (cmd == null)
                 {
                     reg.currentValue = InnerStrings.InnerStringDataError;
@@ -1063,11 +1061,10 @@ namespace 边缘网关lite版配置工具
                 }
                 else if (reg.type == "ENUM")
                 {
-                    int iSetENUM = 0;
                     // An ENUM with no choice made cannot be written, so the register is reported
                     // as a data error instead of writing a default.
                     if (reg.selectedItem == null) return null;
-                    iSetENUM = reg.selectedItem.comboboxValue;
+                    int iSetENUM = reg.selectedItem.comboboxValue;
 
                     if (device is TcpDevice)
                     {

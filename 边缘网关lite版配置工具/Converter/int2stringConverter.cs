@@ -26,7 +26,7 @@ namespace 边缘网关lite版配置工具.Converter
                 var temp = (string)System.Windows.Application.Current.Resources[parameter];
                 if (temp != null)
                 {
-                    parameters = temp.ToString().Split(';');
+                    parameters = temp.Split(';');
                 }
                 else
                 {
