@@ -200,10 +200,10 @@ namespace 边缘网关lite版配置工具
         {
             try
             {
-                string Res = (string)this.FindResource(resName);
-                if (Res != null)
+                string found = (string)this.FindResource(resName);
+                if (found != null)
                 {
-                    res = Res;
+                    res = found;
                 }
             }
             catch (Exception)
@@ -223,10 +223,10 @@ namespace 边缘网关lite版配置工具
                 Type type = typeof(InnerStrings);
                 foreach (var item in type.GetFields())
                 {
-                    string Res = (string)this.TryFindResource(item.Name);
-                    if (Res != null)
+                    string found = (string)this.TryFindResource(item.Name);
+                    if (found != null)
                     {
-                        item.SetValue(null, Res);
+                        item.SetValue(null, found);
                     }
                 }
             }
