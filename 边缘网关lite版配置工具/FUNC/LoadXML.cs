@@ -98,11 +98,11 @@ namespace 边缘网关lite版配置工具.FUNC
                             // default value.
                             if (combList != "")
                             {
-                                var comboboxItem = combList.Split(';');
+                                var options = combList.Split(';');
                                 List<BitListItem> bitListItems = new List<BitListItem>();
-                                foreach (var ComItem in comboboxItem)
+                                foreach (var option in options)
                                 {
-                                    bitListItems.Add(new BitListItem() { bitName = ComItem });
+                                    bitListItems.Add(new BitListItem() { bitName = option });
                                 }
                                 singleRegister.bitListItems = bitListItems.ToArray();
                                 var defaultValue = registerElement.GetAttribute("defaultValue");
@@ -125,19 +125,19 @@ namespace 边缘网关lite版配置工具.FUNC
                             var combList = registerElement.GetAttribute("combRange");
                             if (combList != "")
                             {
-                                var comboboxItem = combList.Split(';');
+                                var options = combList.Split(';');
                                 List<RegisterComboboxItem> items = new List<RegisterComboboxItem>();
-                                foreach (var ComItem in comboboxItem)
+                                foreach (var option in options)
                                 {
-                                    RegisterComboboxItem item1 = new RegisterComboboxItem();
-                                    item1.comboboxName = ComItem;
-                                    var match = regex.Match(ComItem);
+                                    RegisterComboboxItem comboboxItem = new RegisterComboboxItem();
+                                    comboboxItem.comboboxName = option;
+                                    var match = regex.Match(option);
                                     // Options without a leading number are left out of the list,
                                     // though they stay in the XML.
                                     if (match.Success && int.TryParse(match.Value, out int value))
                                     {
-                                        item1.comboboxValue = value;
-                                        items.Add(item1);
+                                        comboboxItem.comboboxValue = value;
+                                        items.Add(comboboxItem);
                                     }
                                 }
                                 singleRegister.comboboxItems = items.ToArray();
