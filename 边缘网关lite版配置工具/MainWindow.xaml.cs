@@ -541,8 +541,8 @@ namespace 边缘网关lite版配置工具
 
         void getComList()
         {
-            var str = Func.MulGetHardwareInfo(HardwareEnum.Win32_PnPEntity, "Name");
-            comItemList = new List<string>(str);
+            var ports = Func.MulGetHardwareInfo(HardwareEnum.Win32_PnPEntity, "Name");
+            comItemList = new List<string>(ports);
             comItemList.Add("刷新");
             ComboxBox_COMSet.ItemsSource = comItemList;
         }
